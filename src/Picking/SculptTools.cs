@@ -162,7 +162,7 @@ namespace App.Picking
             // The caller's surface is never modified, because all edits happen on this duplicate.
             NurbsSurface working = (NurbsSurface)surface.Duplicate();
             working.Transform(toMeters);
-            TerrainBuilder.SetTerrainVisibility(doc, false);
+            TerrainBuilder.SetModelVisibility(doc, false);
             try
             {
                 NurbsSurfaceTarget target = new NurbsSurfaceTarget(working);
@@ -211,7 +211,7 @@ namespace App.Picking
                 // is left to the terrain build.
                 if (!accepted)
                 {
-                    TerrainBuilder.SetTerrainVisibility(doc, true);
+                    TerrainBuilder.SetModelVisibility(doc, true);
                 }
                 doc.Views.Redraw();
             }

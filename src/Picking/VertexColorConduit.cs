@@ -63,7 +63,7 @@ internal sealed class VertexColorConduit : DisplayConduit
       for (int index = 0; index < count; ++index)
       {
         double z = (double) this.mesh.Vertices[index].Z;
-        colors[index] = TerrainBuilder.ElevationColor((z - minZ) / range);
+        colors[index] = TerrainBuilder.ColorForElevation((z - minZ) / range);
       }
     }
     else
