@@ -76,6 +76,7 @@ namespace App.Picking
         {
             Title = "Terrain site";
             _sampleSize.Value = _map.GetScaleDistance();
+            if (ApiClient.LoadToken() != null) ShowAccount();
             _signInButton.Click += (s, e) => SignIn();
             _signOutButton.Click += (s, e) => Run(_ => { GeoService.EndSession(); return "Not signed in"; }, text => _accountLabel.Text = text);
             _searchButton.Click += (s, e) => Search();

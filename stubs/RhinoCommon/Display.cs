@@ -95,17 +95,6 @@ namespace Rhino.Render
 {
     public sealed class TextureMapping
     {
-        private TextureMapping(Plane plane, Interval dx, Interval dy, Interval dz)
-        {
-            Plane = plane;
-            DomainX = dx;
-            DomainY = dy;
-        }
-
-        public Plane Plane { get; }
-        public Interval DomainX { get; }
-        public Interval DomainY { get; }
-
-        public static TextureMapping CreatePlaneMapping(Plane plane, Interval dx, Interval dy, Interval dz) { return new TextureMapping(plane, dx, dy, dz); }
+        public static TextureMapping CreatePlaneMapping(Plane plane, Interval dx, Interval dy, Interval dz) { return new TextureMapping(); }
     }
 }

@@ -48,20 +48,14 @@ namespace Rhino
 
         /// <summary>Names of the undo records opened so far, in order.</summary>
         public List<string> UndoRecords { get; } = new List<string>();
-        public bool IsUndoRecordOpen { get; private set; }
 
         public uint BeginUndoRecord(string description)
         {
             UndoRecords.Add(description);
-            IsUndoRecordOpen = true;
             return ++undoRecord;
         }
 
-        public bool EndUndoRecord(uint undoRecordSerialNumber)
-        {
-            IsUndoRecordOpen = false;
-            return undoRecordSerialNumber == undoRecord;
-        }
+        public bool EndUndoRecord(uint undoRecordSerialNumber) { return undoRecordSerialNumber == undoRecord; }
     }
 
     public static class RhinoApp
@@ -87,8 +81,6 @@ namespace Rhino.DocObjects
 
     public sealed class RhinoObject
     {
-        private readonly Dictionary<int, TextureMapping> mappings = new Dictionary<int, TextureMapping>();
-
         internal RhinoObject(GeometryBase geometry, ObjectAttributes attributes)
         {
             Id = Guid.NewGuid();
@@ -121,13 +113,7 @@ namespace Rhino.DocObjects
 
         public bool CommitChanges() { return !IsDeleted; }
 
-        public TextureMapping GetTextureMapping(int channel) { return mappings.TryGetValue(channel, out TextureMapping mapping) ? mapping : null; }
-
-        public int SetTextureMapping(int channel, TextureMapping tm, Transform objectTransform)
-        {
-            mappings[channel] = tm;
-            return 1;
-        }
+        public int SetTextureMapping(int channel, TextureMapping tm, Transform objectTransform) { return 1; }
     }
 
     public sealed class ObjectAttributes

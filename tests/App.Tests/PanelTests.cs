@@ -132,6 +132,8 @@ namespace App.Tests
         public void DownloadShowsTheSavedFile()
         {
             PickSalzburgAndClickItsCentre();
+            string downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), StringTable2.GetText050(), StringTable2.GetText051());
+            if (Directory.Exists(downloads)) Directory.Delete(downloads, true);
             Click("_downloadButton");
             Assert.StartsWith("Saved ", Text("_resultLabel"));
             Assert.True(File.Exists(Text("_resultLabel").Substring(6)));
