@@ -50,16 +50,9 @@ namespace Rhino.Display
 
     public sealed class DisplayMaterial
     {
-        public DisplayMaterial(Color diffuse) : this(diffuse, 0.0) { }
+        public DisplayMaterial(Color diffuse) { }
 
-        public DisplayMaterial(Color diffuse, double transparency)
-        {
-            Diffuse = diffuse;
-            Transparency = transparency;
-        }
-
-        public Color Diffuse { get; }
-        public double Transparency { get; }
+        public DisplayMaterial(Color diffuse, double transparency) { }
     }
 
     public sealed class DisplayModeDescription

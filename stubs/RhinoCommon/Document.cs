@@ -172,14 +172,9 @@ namespace Rhino.DocObjects
     {
         public string Name { get; set; }
         public Color DiffuseColor { get; set; }
-        public string BitmapTexture { get; private set; }
         public int Index { get; internal set; } = -1;
 
-        public bool SetBitmapTexture(string filename)
-        {
-            BitmapTexture = filename;
-            return true;
-        }
+        public bool SetBitmapTexture(string filename) { return true; }
     }
 
     public sealed class EarthAnchorPoint

@@ -59,17 +59,11 @@ namespace Rhino.Input.Custom
     public abstract class GetBaseClass
     {
         protected GetResult result = GetResult.NoResult;
-        private readonly List<string> options = new List<string>();
+        private int optionCount;
 
-        public string Prompt { get; private set; }
+        public void SetCommandPrompt(string prompt) { }
 
-        public void SetCommandPrompt(string prompt) { Prompt = prompt; }
-
-        public int AddOptionDouble(string englishName, ref OptionDouble numberValue, string prompt)
-        {
-            options.Add(englishName);
-            return options.Count;
-        }
+        public int AddOptionDouble(string englishName, ref OptionDouble numberValue, string prompt) { return ++optionCount; }
 
         public Result CommandResult() { return result == GetResult.Cancel || result == GetResult.NoResult ? Result.Cancel : Result.Success; }
     }
@@ -109,12 +103,12 @@ namespace Rhino.Input.Custom
 
         /// <summary>The pipeline that dynamic drawing goes to.</summary>
         public DisplayPipeline DynamicDisplay { get; } = new DisplayPipeline();
-        public GeometryBase Constraint { get; private set; }
 
         public void AcceptNothing(bool enable) { acceptNothing = enable; }
 
-        public bool Constrain(Surface surface, bool allowPickingPointOffObject) { Constraint = surface; return true; }
-        public bool Constrain(Mesh mesh, bool allowPickingPointOffObject) { Constraint = mesh; return true; }
+        /// <summary>Queued points are taken as they are, so a constraint changes nothing.</summary>
+        public bool Constrain(Surface surface, bool allowPickingPointOffObject) { return true; }
+        public bool Constrain(Mesh mesh, bool allowPickingPointOffObject) { return true; }
 
         protected virtual void OnMouseMove(GetPointMouseEventArgs e) { }
         protected virtual void OnDynamicDraw(GetPointDrawEventArgs e) { }

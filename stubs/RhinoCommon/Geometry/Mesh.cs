@@ -16,7 +16,6 @@ public struct MeshFace {
     public int B { get; set; }
     public int C { get; set; }
     public int D { get; set; }
-    public readonly bool IsTriangle => C == D;
     public readonly bool IsQuad => C != D;
 }
 
