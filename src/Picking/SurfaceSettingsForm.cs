@@ -28,14 +28,14 @@ namespace App.Picking
         private readonly Button _searchButton = new Button { Text = "Search" };
         private readonly ListBox _results = new ListBox { Height = 80 };
         private readonly MapControl _map = new MapControl { Size = new Size(420, 320) };
-        private readonly NumericStepper _sampleSize = new NumericStepper { MinValue = 100, MaxValue = 10000, Increment = 100 };
+        private readonly NumericStepper _sampleSize = new NumericStepper { Increment = 100 };
         private readonly Label _siteLabel = new Label { Text = "No site picked" };
         private readonly CheckBox[] _options =
         {
             new CheckBox { Text = "Buildings" }, new CheckBox { Text = "Road markings" }, new CheckBox { Text = "Texture" },
             new CheckBox { Text = "Parcels" }, new CheckBox { Text = "Zones" }
         };
-        private readonly NumericStepper _interval = new NumericStepper { Value = 5, MinValue = 0, MaxValue = 100, DecimalPlaces = 1 };
+        private readonly NumericStepper _interval = new NumericStepper { Value = 5, DecimalPlaces = 1 };
         private readonly CheckBox _solidBase = new CheckBox { Text = "Solid base" };
         private readonly Button _generateButton = new Button { Text = "Generate" };
         private readonly Button _downloadButton = new Button { Text = "Download" };
@@ -63,7 +63,7 @@ namespace App.Picking
             if (_instance == null)
             {
                 _instance = new SurfaceSettingsForm();
-                _instance.Closed += (s, e) => _instance = null;
+                _instance.Closed += (s, e) => { _instance._conduit.ColorMode = HighlightMode.Off; _instance = null; };
                 _instance.Show();
             }
             else
@@ -78,12 +78,12 @@ namespace App.Picking
             _sampleSize.Value = _map.GetScaleDistance();
             if (ApiClient.LoadToken() != null) ShowAccount();
             _signInButton.Click += (s, e) => SignIn();
-            _signOutButton.Click += (s, e) => Run(_ => { GeoService.EndSession(); return "Not signed in"; }, text => _accountLabel.Text = text);
+            _signOutButton.Click += (s, e) => Run(_ => { GeoService.EndSession(); return "Not signed in"; }, text => { _accountLabel.Text = text; _noticeLabel.Text = ""; });
             _searchButton.Click += (s, e) => Search();
             _results.SelectedIndexChanged += (s, e) => PickResult();
             _map.AddViewChanged((s, e) => SetSite(new GeoService.LatLonPoint
             {
-                Name = _map.GetLatitude().ToString("0.00000", CultureInfo.InvariantCulture) + "," + _map.GetLongitude().ToString("0.00000", CultureInfo.InvariantCulture),
+                Name = Format(_map.GetLatitude()) + "," + Format(_map.GetLongitude()),
                 Latitude = _map.GetLatitude(),
                 Longitude = _map.GetLongitude()
             }));
@@ -91,8 +91,9 @@ namespace App.Picking
             _generateButton.Click += (s, e) => Generate();
             _downloadButton.Click += (s, e) => Download();
             _cancelButton.Click += (s, e) => _cancel?.Cancel();
-            _contoursButton.Click += (s, e) => Report(TerrainBuilder.BuildContourLines(RhinoDoc.ActiveDoc, _interval.Value));
-            _showModel.CheckedChanged += (s, e) => { TerrainBuilder.SetModelVisibility(RhinoDoc.ActiveDoc, _showModel.Checked == true); RhinoDoc.ActiveDoc.Views.Redraw(); };
+            _contoursButton.Click += (s, e) => { Report(TerrainBuilder.BuildContourLines(RhinoDoc.ActiveDoc, _interval.Value)); Redraw(RhinoDoc.ActiveDoc); };
+            _showModel.CheckedChanged += (s, e) => { TerrainBuilder.SetModelVisibility(RhinoDoc.ActiveDoc, _showModel.Checked == true); Redraw(RhinoDoc.ActiveDoc); };
+            _solidBase.CheckedChanged += (s, e) => TerrainBuilder.SetSolidMode(_solidBase.Checked == true);
             _colorMode.SelectedIndexChanged += (s, e) => ShowColors();
             _sculptTerrainButton.Click += (s, e) => SculptTerrain();
             _sculptObjectButton.Click += (s, e) => SculptObject();
@@ -119,14 +120,20 @@ namespace App.Picking
             return row;
         }
 
+        private static string Format(double degrees) => degrees.ToString("0.00000", CultureInfo.InvariantCulture);
+
         /// <summary>
-        /// Runs a service call on a task with the cancel button enabled; its result, or the error's
-        /// message, comes back on the UI thread.
+        /// Runs a service call on a task; its result, or the error's message, comes back on the UI
+        /// thread. A long call can be cancelled with the cancel button until it ends.
         /// </summary>
-        private void Run<T>(Func<CancellationToken, T> work, Action<T> done)
+        private void Run<T>(Func<CancellationToken, T> work, Action<T> done, bool cancellable = false)
         {
-            CancellationTokenSource cancel = _cancel = new CancellationTokenSource();
-            _cancelButton.Enabled = true;
+            CancellationTokenSource cancel = new CancellationTokenSource();
+            if (cancellable)
+            {
+                _cancel = cancel;
+                _cancelButton.Enabled = true;
+            }
             Running = Task.Run(() =>
             {
                 T result = default(T);
@@ -140,6 +147,13 @@ namespace App.Picking
                     else done(result);
                 });
             });
+        }
+
+        /// <summary>Redraws the document; a colour preview that is on is taken from the current terrain.</summary>
+        private void Redraw(RhinoDoc doc)
+        {
+            if (_colorMode.SelectedIndex > 0) _conduit.LoadMesh(doc);
+            doc.Views.Redraw();
         }
 
         private void Report(string text)
@@ -159,7 +173,7 @@ namespace App.Picking
             {
                 _accountLabel.Text = signedIn ? "Signed in" : "Sign-in did not complete";
                 if (signedIn) ShowAccount();
-            });
+            }, true);
         }
 
         private void ShowAccount()
@@ -200,7 +214,7 @@ namespace App.Picking
         private void SetSite(GeoService.LatLonPoint site)
         {
             _site = site;
-            string position = $"{site.Latitude.ToString("0.00000", CultureInfo.InvariantCulture)}, {site.Longitude.ToString("0.00000", CultureInfo.InvariantCulture)}";
+            string position = $"{Format(site.Latitude)}, {Format(site.Longitude)}";
             _siteLabel.Text = $"Site {position}";
             int size = (int)_sampleSize.Value;
             Run(_ => (GeoService.QueryPointValue(site, size, out string error) ?? error, GeoService.LookupPlaceId(site.Name)), answer =>
@@ -228,13 +242,12 @@ namespace App.Picking
                     return;
                 }
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
-                TerrainBuilder.SetSolidMode(_solidBase.Checked == true);
                 _modelName = site.Name;
                 string summary = TerrainBuilder.BuildFromDictionary(doc, response.Body, site.Name, _interval.Value, true, text => _resultLabel.Text = text, out string exportPath);
                 TerrainBuilder.ApplyPreferredDisplayMode(doc);
-                doc.Views.Redraw();
+                Redraw(doc);
                 Report(exportPath != null ? summary + Environment.NewLine + exportPath : summary);
-            });
+            }, true);
         }
 
         private void Download()
@@ -245,7 +258,7 @@ namespace App.Picking
             bool[] options = Array.ConvertAll(_options, o => o.Checked == true);
             Report("Downloading...");
             Run(token => GeoService.DownloadArchive(site, size, options[0], options[1], options[2], null, options[3], options[4], token), result =>
-                Report(result.StatusCode == 200 ? "Saved " + result.FilePath : $"Download failed ({result.StatusCode}) {result.ErrorMessage}"));
+                Report(result.StatusCode == 200 ? "Saved " + result.FilePath : $"Download failed ({result.StatusCode}) {result.ErrorMessage}"), true);
         }
 
         private void ShowColors()
@@ -260,6 +273,7 @@ namespace App.Picking
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             string message = SculptTools.SculptSurface(doc, TerrainBuilder.ExtractSourceSurface(doc), _modelName, _interval.Value, _radius.Value, _strength.Value, _falloff.Value, text => _resultLabel.Text = text, out bool _, out string _);
+            Redraw(doc);
             Report(message);
         }
 

@@ -160,8 +160,8 @@ public sealed class Server
       return (404, new { error = "no such route" }, null);
     if (this.remaining <= 0)
       return (429, new { error = "no sites left on this plan" }, null);
-    this.remaining--;
     Dictionary<string, object> data = Server.Terrain(body);
+    this.remaining--;
     if (path == StringTable2.GetText032())
       return (200, data, null);
     using MemoryStream zip = new MemoryStream();

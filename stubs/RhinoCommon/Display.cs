@@ -32,7 +32,6 @@ namespace Rhino.Display
         internal DrawEventArgs(DisplayPipeline display) { Display = display; }
 
         public DisplayPipeline Display { get; }
-        public RhinoViewport Viewport => Display.Viewport;
     }
 
     /// <summary>Draws nothing; each call is kept in Drawn as (call name, its first argument).</summary>

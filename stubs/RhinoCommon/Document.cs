@@ -269,7 +269,6 @@ namespace Rhino.DocObjects.Tables
     {
         private readonly List<Layer> layers = new List<Layer>();
 
-        public int Count => layers.Count;
         public Layer this[int index] => layers[index];
 
         /// <summary>Full paths join the parent's full path and the name with "::".</summary>
@@ -334,9 +333,6 @@ namespace Rhino.DocObjects.Tables
     public sealed class MaterialTable
     {
         private readonly List<Material> materials = new List<Material>();
-
-        public int Count => materials.Count;
-        public Material this[int index] => materials[index];
 
         public int Add(Material material)
         {

@@ -59,9 +59,6 @@ namespace Rhino.UI
                 case "Show":
                     Set("Visible", typeof(bool), true);
                     break;
-                case "Focus":
-                    Set("HasFocus", typeof(bool), true);
-                    break;
                 case "Close":
                     if (Raise("OnClosing") is System.ComponentModel.CancelEventArgs c && c.Cancel) break;
                     Set("Visible", typeof(bool), false);
@@ -96,14 +93,6 @@ namespace Rhino.UI
             object old = Get(name, type);
             _values[name] = value;
             if (!Equals(old, value) && name != "Widget") Raise("On" + name + "Changed");
-            // A stepper keeps its value between MinValue and MaxValue, as the host's does.
-            if (value is double && (name == "Value" || name == "MinValue" || name == "MaxValue"))
-            {
-                double v = (double)Get("Value", typeof(double)), c = v;
-                if (_values.TryGetValue("MinValue", out var lo) && lo is double l && c < l) c = l;
-                if (_values.TryGetValue("MaxValue", out var hi) && hi is double h && c > h) c = h;
-                if (c != v) Set("Value", typeof(double), c);
-            }
         }
 
         /// <summary>Calls the widget's callback method `method(widget, args)`; returns the args.</summary>

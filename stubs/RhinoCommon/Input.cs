@@ -23,8 +23,6 @@ namespace Rhino.Input.Custom
 
         private static readonly Queue<Entry> entries = new Queue<Entry>();
 
-        public static int Count => entries.Count;
-
         public static void MouseMove(Point3d point, bool leftButton = true, bool shift = false, bool control = false) { entries.Enqueue(new Entry(Kind.Move, point, leftButton, shift, control, null)); }
         public static void PickPoint(Point3d point) { entries.Enqueue(new Entry(Kind.Pick, point, false, false, false, null)); }
         public static void PickObject(RhinoObject obj) { entries.Enqueue(new Entry(Kind.PickObject, Point3d.Unset, false, false, false, obj)); }
@@ -99,7 +97,6 @@ namespace Rhino.Input.Custom
     public class GetPoint : GetBaseClass
     {
         private bool acceptNothing;
-        private Point3d point = Point3d.Unset;
 
         /// <summary>The pipeline that dynamic drawing goes to.</summary>
         public DisplayPipeline DynamicDisplay { get; } = new DisplayPipeline();
@@ -112,8 +109,6 @@ namespace Rhino.Input.Custom
 
         protected virtual void OnMouseMove(GetPointMouseEventArgs e) { }
         protected virtual void OnDynamicDraw(GetPointDrawEventArgs e) { }
-
-        public Point3d Point() { return point; }
 
         /// <summary>
         /// Feeds queued mouse moves to OnMouseMove and OnDynamicDraw; returns on a point pick, on
@@ -131,7 +126,6 @@ namespace Rhino.Input.Custom
                         OnDynamicDraw(new GetPointDrawEventArgs(DynamicDisplay, entry.Point));
                         continue;
                     case InputQueue.Kind.Pick:
-                        point = entry.Point;
                         return result = GetResult.Point;
                     case InputQueue.Kind.Enter when acceptNothing:
                         return result = GetResult.Nothing;

@@ -21,6 +21,8 @@ namespace App.Tests
         public readonly Server Replacement = Server.Start(GeoServerFixture.FreePort());
         public string Token;
 
+        public static string Downloads => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), StringTable2.GetText050(), StringTable2.GetText051());
+
         public GeoServerFixture() => Environment.SetEnvironmentVariable("GEO_SERVICE_URL", this.Replacement.Address);
 
         public static int FreePort()
@@ -146,7 +148,7 @@ namespace App.Tests
         public void DownloadArchiveReturnsTheExtractedFile()
         {
             UseToken();
-            string downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), StringTable2.GetText050(), StringTable2.GetText051());
+            string downloads = GeoServerFixture.Downloads;
             if (Directory.Exists(downloads)) Directory.Delete(downloads, true);
             GeoService.DownloadResult result = GeoService.DownloadArchive(Site, 500, true, false, false, "v", false, false);
             Assert.Equal(200, result.StatusCode);

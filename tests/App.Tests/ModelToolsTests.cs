@@ -106,19 +106,24 @@ namespace App.Tests
         }
 
         [Fact]
-        public void SculptObjectTakesAPickedMeshAndConcentratesWithNoFalloff()
+        public void SculptObjectTakesAPickedSurfaceAndConcentratesWithNoFalloff()
         {
+            NurbsSurface surface = TerrainBuilder.ExtractSourceSurface(TestSite.Build(out string _));
             RhinoDoc doc = RhinoDoc.Create();
-            RhinoObject target = doc.Objects.FindId(doc.Objects.AddMesh(Strip(), null));
+            RhinoObject target = doc.Objects.FindId(doc.Objects.Add(surface, null));
             InputQueue.Clear();
             InputQueue.PickObject(target);
-
             Assert.Same(target, SculptTools.SelectSculptTarget(doc));
-            float[] heights = Sculpt(doc, target, falloff: 0.0);
 
-            double t = Math.Pow(1.0 / 3.0, 4.0) * 16.0;
-            Assert.Equal(t * t * (3.0 - 2.0 * t), heights[1], 5);
-            Assert.Equal(0f, heights[3]);
+            InputQueue.MouseMove(new Point3d(40, 40, 0));
+            InputQueue.Enter();
+            Assert.Equal(StringTable2.GetText434(), SculptTools.SculptObject(doc, target, 60.0, 1.0, 0.0, out bool accepted));
+
+            NurbsSurface edited = Assert.IsType<NurbsSurface>(doc.Objects.FindId(target.Id).Geometry);
+            double t = Math.Pow(1.0 - (40.0 - 40.0 / 3.0) / 60.0, 4.0);
+            Assert.Equal(Z(surface, 2, 2) + 1.0, Z(edited, 2, 2), 6);
+            Assert.Equal(Z(surface, 1, 2) + t * t * (3.0 - 2.0 * t), Z(edited, 1, 2), 6);
+            Assert.Equal(Z(surface, 5, 5), Z(edited, 5, 5), 9);
         }
 
         private static float[] Sculpt(RhinoDoc doc, RhinoObject target, double falloff)

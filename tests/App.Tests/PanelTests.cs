@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -22,13 +23,13 @@ namespace App.Tests
     /// <summary>The panel as the command opens it, driven through its controls' Eto callbacks.</summary>
     public sealed class PanelTests : IClassFixture<GeoServerFixture>
     {
+        private static readonly Command Colorize = RhinoHost.Host.Start(typeof(MapPlugIn).Assembly.Location, out RhinoDoc _, out LoadReturnCode _).OfType<ColorizeCommand>().Single();
         private readonly SurfaceSettingsForm form;
         private readonly MapControl map;
 
         public PanelTests(GeoServerFixture fixture)
         {
-            Command command = RhinoHost.Host.Start(typeof(MapPlugIn).Assembly.Location, out RhinoDoc _, out LoadReturnCode _).OfType<ColorizeCommand>().Single();
-            Assert.Equal(Result.Success, Command.Run(command, RhinoDoc.Create()));
+            Assert.Equal(Result.Success, Command.Run(Colorize, RhinoDoc.Create()));
             form = (SurfaceSettingsForm)typeof(SurfaceSettingsForm).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             map = Get<MapControl>("_map");
             if (fixture.Token == null) { SignIn(); fixture.Token = ApiClient.LoadToken(); }
@@ -54,6 +55,7 @@ namespace App.Tests
 
         private void SignIn()
         {
+            Idle();
             Get<Button>("_signInButton").PerformClick();
             Stopwatch watch = Stopwatch.StartNew();
             while (!Text("_accountLabel").Contains("http") && watch.ElapsedMilliseconds < 10000) Thread.Sleep(20);
@@ -111,7 +113,7 @@ namespace App.Tests
             Click("_generateButton");
             RhinoDoc doc = RhinoDoc.ActiveDoc;
             Assert.True(TerrainBuilder.IsDocumentReady(doc));
-            Assert.StartsWith(map.GetLatitude().ToString("0.00000", System.Globalization.CultureInfo.InvariantCulture), Text("_resultLabel"));
+            Assert.StartsWith(map.GetLatitude().ToString("0.00000", CultureInfo.InvariantCulture), Text("_resultLabel"));
 
             Get<NumericStepper>("_interval").Value = 10;
             Click("_contoursButton");
@@ -132,8 +134,7 @@ namespace App.Tests
         public void DownloadShowsTheSavedFile()
         {
             PickSalzburgAndClickItsCentre();
-            string downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), StringTable2.GetText050(), StringTable2.GetText051());
-            if (Directory.Exists(downloads)) Directory.Delete(downloads, true);
+            if (Directory.Exists(GeoServerFixture.Downloads)) Directory.Delete(GeoServerFixture.Downloads, true);
             Click("_downloadButton");
             Assert.StartsWith("Saved ", Text("_resultLabel"));
             Assert.True(File.Exists(Text("_resultLabel").Substring(6)));
@@ -162,7 +163,7 @@ namespace App.Tests
             map.SetCenter(47.0, 11.0);
             (double lat, double lon) = ClickMap(100, 100);
             Assert.NotEqual((47.0, 11.0), (lat, lon));
-            Assert.StartsWith($"Site {lat:0.00000}", Text("_siteLabel"));
+            Assert.StartsWith("Site " + lat.ToString("0.00000", CultureInfo.InvariantCulture), Text("_siteLabel"));
 
             // A press that moves 4 px is still a click; one that moves further pans without picking.
             Mouse((c, e) => c.OnMouseDown(map, e), 200, 150);
@@ -182,11 +183,15 @@ namespace App.Tests
             Assert.Equal(beforeLat, afterLat, 7);
             Assert.Equal(beforeLon, afterLon, 7);
 
-            // Past the deepest zoom a wheel step changes nothing, so the click lands where it did.
-            for (int i = 0; i < 20; i++) Mouse((c, e) => c.OnMouseWheel(map, e), 200, 160, MouseButtons.None, 1);
-            (double deepLat, double deepLon) = ClickMap(50, 50);
-            Mouse((c, e) => c.OnMouseWheel(map, e), 50, 300, MouseButtons.None, 1);
-            Assert.Equal((deepLat, deepLon), ClickMap(50, 50));
+            // Past the deepest and the widest zoom a wheel step changes nothing, so a click lands
+            // where it did.
+            foreach (float step in new[] { 1f, -1f })
+            {
+                for (int i = 0; i < 20; i++) Mouse((c, e) => c.OnMouseWheel(map, e), 200, 160, MouseButtons.None, step);
+                (double limitLat, double limitLon) = ClickMap(50, 50);
+                Mouse((c, e) => c.OnMouseWheel(map, e), 50, 300, MouseButtons.None, step);
+                Assert.Equal((limitLat, limitLon), ClickMap(50, 50));
+            }
         }
     }
 }

@@ -47,6 +47,7 @@ namespace App.Tests
             {
                 double elevation = Elevation(contour);
                 Assert.Equal(0.0, elevation % 5.0, 6);
+                Assert.NotNull(contour.Attributes.GetUserString(StringTable2.FP()));
                 Assert.Equal(elevation % 25.0 == 0 ? StringTable2.FR() : StringTable2.Fq(), contour.Attributes.GetUserString(StringTable2.FQ()));
             }
             Assert.NotEmpty(TestSite.OnLayer(doc, StringTable2.EN()));
@@ -60,7 +61,9 @@ namespace App.Tests
         {
             RhinoDoc doc = TestSite.Build(out string _, interval: 5.0, data: TestSite.Data(offset: 101.0, scale: 2.0));
 
-            double[] levels = Contours(doc).Select(c => Math.Round(Elevation(c) / 2.0 + 101.0, 6)).Distinct().OrderBy(v => v).ToArray();
+            RhinoObject[] contours = Contours(doc);
+            double[] levels = contours.Select(c => Math.Round(Elevation(c) / 2.0 + 101.0, 6)).Distinct().OrderBy(v => v).ToArray();
+            Assert.All(contours, c => Assert.Equal(Math.Round(Elevation(c) / 2.0 + 101.0, 6) % 25.0 == 0 ? StringTable2.FR() : StringTable2.Fq(), c.Attributes.GetUserString(StringTable2.FQ())));
             double lowest = TerrainBuilder.ExtractSourceSurface(doc).ToBrep().GetBoundingBox(false).Min.Z / 2.0 + 101.0;
             Assert.Equal(Math.Ceiling(lowest / 5.0) * 5.0, levels[0], 6);
             Assert.All(levels.Zip(levels.Skip(1)), pair => Assert.Equal(5.0, pair.Second - pair.First, 6));

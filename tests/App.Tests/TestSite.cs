@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using App.Picking;
 using App.Resources;
 using Rhino;
@@ -14,6 +16,22 @@ namespace App.Tests
     internal static class TestSite
     {
         public const double Size = 120.0;
+
+        /// <summary>
+        /// The tests' per-user files (token, log, downloads) go to a home folder of their own, so a
+        /// run neither touches the user's nor leaves files behind.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseOwnHomeFolder()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "app-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Directory.CreateDirectory(Path.Combine(home, ".config"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", null);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(home, true);
+        }
 
         public static double Height(double x, double y) => 40.0 + 0.15 * x + 10.0 * Math.Sin(y / 40.0);
 

@@ -16,8 +16,6 @@ public enum BrepLoopType { Unknown = 0, Outer = 1, Inner = 2, Slit = 3, CurveOnS
 public class Brep : GeometryBase {
     internal bool Solid;
 
-    public Brep() { }
-
     internal Brep(IEnumerable<BrepFace> faces, bool solid = false) { Faces.AddRange(faces); Solid = solid; }
 
     public List<BrepFace> Faces { get; } = new List<BrepFace>();

@@ -186,9 +186,7 @@ public class NurbsCurve : Curve {
 }
 
 public class ArcCurve : Curve {
-    public ArcCurve(Arc arc) : base(arc.Points()) { Arc = arc; }
-
-    public Arc Arc { get; }
+    public ArcCurve(Arc arc) : base(arc.Points()) { }
 }
 
 public class Polyline : List<Point3d> {

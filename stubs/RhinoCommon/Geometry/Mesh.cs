@@ -52,7 +52,6 @@ public class MeshFaceList : IEnumerable<MeshFace> {
 
     public int Count => F.Count;
 
-    public MeshFace this[int index] { get => F[index]; set => F[index] = value; }
 
     public int AddFace(int vertex1, int vertex2, int vertex3) { return AddFace(new MeshFace(vertex1, vertex2, vertex3)); }
 
@@ -74,7 +73,7 @@ public class MeshFaceList : IEnumerable<MeshFace> {
     IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 }
 
-public class MeshVertexNormalList : IEnumerable<Vector3f> {
+public class MeshVertexNormalList {
     private readonly Mesh mesh;
     internal List<Vector3f> N = new List<Vector3f>();
 
@@ -98,12 +97,9 @@ public class MeshVertexNormalList : IEnumerable<Vector3f> {
         return true;
     }
 
-    public IEnumerator<Vector3f> GetEnumerator() { return N.GetEnumerator(); }
-
-    IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 }
 
-public class MeshVertexColorList : IEnumerable<Color> {
+public class MeshVertexColorList {
     private readonly Mesh mesh;
     internal List<Color> C = new List<Color>();
 
@@ -122,9 +118,6 @@ public class MeshVertexColorList : IEnumerable<Color> {
         return true;
     }
 
-    public IEnumerator<Color> GetEnumerator() { return C.GetEnumerator(); }
-
-    IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 }
 
 public class Mesh : GeometryBase {

@@ -133,14 +133,6 @@ public struct Transform {
 
     public static Transform Translation(Vector3d motion) { return Translation(motion.X, motion.Y, motion.Z); }
 
-    public static Transform operator *(Transform a, Transform b) {
-        double[] product = new double[16];
-        for (int row = 0; row < 4; row++)
-            for (int column = 0; column < 4; column++)
-                for (int k = 0; k < 4; k++) product[row * 4 + column] += a[row, k] * b[k, column];
-        return new Transform(product);
-    }
-
     public static Point3d operator *(Transform t, Point3d p) {
         double w = t[3, 0] * p.X + t[3, 1] * p.Y + t[3, 2] * p.Z + t[3, 3];
         if (w == 0) w = 1;

@@ -37,8 +37,6 @@ public sealed class NurbsSurfaceKnotList {
 
     internal NurbsSurfaceKnotList(double[] knots) { K = knots; }
 
-    public int Count => K.Length;
-
     public double this[int index] { get => K[index]; set => K[index] = value; }
 }
 
