@@ -211,6 +211,19 @@ public sealed class Server
     double[] At(double x, double y) => new[] { x, y, Z(x, y) };
     double[][] Ring(double x0, double y0, double x1, double y1) => new[] { At(x0, y0), At(x1, y0), At(x1, y1), At(x0, y1) };
     double[][] road = Enumerable.Range(0, 5).Select(i => new[] { -half + size * i / 4.0, size * (-0.15 + 0.04 * Math.Sin(i * Math.PI / 2.0)) }).ToArray();
+    Dictionary<string, object> Mesh(double[][] vertices, params int[][] faces) => new Dictionary<string, object> { [StringTable2.gl()] = vertices, [StringTable2.gM()] = faces };
+    // A box footprint across x: width along y, length along x; from the ground up to top.
+    Dictionary<string, object> Pier(double x, double y, double width, double length, double top) => new Dictionary<string, object>
+    {
+      [StringTable2.Es()] = x, [StringTable2.gm()] = y, [StringTable2.gN()] = 1.0, [StringTable2.gn()] = 0.0,
+      [StringTable2.gO()] = width, [StringTable2.go()] = length, [StringTable2.gg()] = top, [StringTable2.gP()] = Z(x, y)
+    };
+    // The bridge crosses the road where it meets x = 0: a deck 6 m wide, 24 m long and 1 m thick
+    // whose top is 6 m over the road, the deck's top face as its surface, and a pier either side.
+    double roadY = road[2][1], deckTop = Z(0.0, roadY) + 6.0;
+    double[][] Deck(double z) => new[] { new[] { -3.0, roadY - 12.0, z }, new[] { 3.0, roadY - 12.0, z }, new[] { 3.0, roadY + 12.0, z }, new[] { -3.0, roadY + 12.0, z } };
+    // The features stand north-west of the site centre: a pyramid, a kiosk and a fence.
+    double fx = -0.3 * size, fy = 0.3 * size, fz = Z(fx, fy);
     Dictionary<string, object> data = new Dictionary<string, object>
     {
       [StringTable2.GetText329()] = new Dictionary<string, object>
@@ -224,7 +237,37 @@ public sealed class Server
         [StringTable2.eP()] = new Dictionary<string, object> { [StringTable2.Et()] = new[] { Enumerable.Range(0, 8).Select(i => new[] { size * (0.22 + 0.1 * Math.Cos(i * Math.PI / 4.0)), size * (0.2 + 0.1 * Math.Sin(i * Math.PI / 4.0)) }).ToArray() } }
       },
       [StringTable2.fP()] = new[] { longitude - half / metresEast, latitude - half / 110540.0, longitude + half / metresEast, latitude + half / 110540.0 },
-      [StringTable2.Gr()] = new Dictionary<string, object> { [StringTable2.GS()] = offset }
+      [StringTable2.Gr()] = new Dictionary<string, object> { [StringTable2.GS()] = offset },
+      [StringTable2.gE()] = new[]
+      {
+        new Dictionary<string, object>
+        {
+          [StringTable2.gF()] = "Road bridge",
+          [StringTable2.ge()] = Mesh(Deck(deckTop - 1.0).Concat(Deck(deckTop)).ToArray(), new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 }),
+          [StringTable2.gg()] = Mesh(Deck(deckTop), new[] { 0, 1, 2, 3 }),
+          [StringTable2.gI()] = new[] { Pier(0.0, roadY - 9.0, 1.2, 5.0, deckTop - 1.0), Pier(0.0, roadY + 9.0, 1.2, 5.0, deckTop - 1.0) }
+        }
+      },
+      [StringTable2.gs()] = new Dictionary<string, object>
+      {
+        [StringTable2.gT()] = new[]
+        {
+          new Dictionary<string, object>
+          {
+            [StringTable2.GY()] = "Features", [StringTable2.gF()] = "Monument", [StringTable2.gc()] = StringTable2.gv(),
+            [StringTable2.gt()] = Mesh(new[] { At(fx - 2.0, fy - 2.0), At(fx + 2.0, fy - 2.0), At(fx + 2.0, fy + 2.0), At(fx - 2.0, fy + 2.0), new[] { fx, fy, fz + 5.0 } }, new[] { 0, 1, 4 }, new[] { 1, 2, 4 }, new[] { 2, 3, 4 }, new[] { 3, 0, 4 })
+          }
+        },
+        [StringTable2.gI()] = new[] { new Dictionary<string, object>(Pier(fx + 10.0, fy, 2.0, 2.0, Z(fx + 10.0, fy) + 3.0)) { [StringTable2.GY()] = "Features", [StringTable2.gF()] = "Kiosk" } },
+        [StringTable2.Fu()] = new[]
+        {
+          new Dictionary<string, object>
+          {
+            [StringTable2.GY()] = "Features", [StringTable2.gF()] = "Fence",
+            [StringTable2.gu()] = Enumerable.Range(0, 5).Select(i => At(fx + 5.0 * i, fy + 8.0)).Select(p => new[] { p[0], p[1], p[2] + 1.0 }).ToArray()
+          }
+        }
+      }
     };
     if (Option(StringTable2.GetText027()))
       data[StringTable2.GetText308()] = Enumerable.Range(0, 3).Select(i =>

@@ -98,7 +98,8 @@ namespace App.Tests
         public void FetchRemoteStringReturnsTheNotice()
         {
             UseToken();
-            Assert.False(string.IsNullOrEmpty(GeoService.FetchRemoteString()));
+            GeoService.AccountInfo info = GeoService.GetAccountInfo();
+            Assert.Equal($"Free plan: {info.Remaining} of {info.Quota} sites left.", GeoService.FetchRemoteString());
         }
 
         [Fact]
@@ -142,6 +143,8 @@ namespace App.Tests
             Assert.Contains($"{StringTable2.er()}3{StringTable2.eS()}", result);
             Assert.Contains($"{StringTable2.eT()}3{StringTable2.es()}", result);
             Assert.Contains($"{StringTable2.et()}1{StringTable2.es()}", result);
+            Assert.Contains($"{StringTable2.eU()}1{StringTable2.eu()}2", result);
+            Assert.Contains($"{StringTable2.eV()}1{StringTable2.eu()}1{StringTable2.ev()}1", result);
         }
 
         [Fact]

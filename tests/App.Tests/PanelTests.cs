@@ -90,7 +90,7 @@ namespace App.Tests
             ApiClient.DeleteToken();
             SignIn();
             Assert.StartsWith("Plan ", Text("_accountLabel"));
-            Assert.False(string.IsNullOrEmpty(Text("_noticeLabel")));
+            Assert.Matches(@"^Free plan: \d+ of 25 sites left\.$", Text("_noticeLabel"));
             Click("_signOutButton");
             Assert.Equal("Not signed in", Text("_accountLabel"));
             Assert.Null(ApiClient.LoadToken());

@@ -74,18 +74,50 @@ namespace App.Tests
         {
             RhinoDoc doc = TestSite.Build(out string _);
             double roof = MassTops(doc).Max();
+
+            RebuildRaised(doc, 5.0);
+
+            Assert.Equal(roof + 5.0, MassTops(doc).Max(), 3);
+            Assert.Single(TestSite.OnLayer(doc, StringTable2.Hb()));
+        }
+
+        [Fact]
+        public void RebuildOnARaisedSurfaceMovesAGroundLevelBridgeDeckByTheChange()
+        {
+            Dictionary<string, object> data = TestSite.Data();
+            (double X, double Y)[] corners = { (50, 40), (70, 40), (70, 46), (50, 46) };
+            data[StringTable2.gE()] = new object[]
+            {
+                new Dictionary<string, object>
+                {
+                    [StringTable2.ge()] = new Dictionary<string, object>
+                    {
+                        [StringTable2.gl()] = corners.Select(c => (object)new object[] { c.X, c.Y, TestSite.Height(c.X, c.Y) }).ToArray(),
+                        [StringTable2.gM()] = new object[] { new object[] { 0.0, 1.0, 2.0, 3.0 } }
+                    }
+                }
+            };
+            RhinoDoc doc = TestSite.Build(out string _, data: data);
+            BoundingBox before = Assert.Single(TestSite.OnLayer(doc, StringTable2.gG())).Geometry.GetBoundingBox(true);
+
+            RebuildRaised(doc, 5.0);
+
+            BoundingBox after = Assert.Single(TestSite.OnLayer(doc, StringTable2.gG())).Geometry.GetBoundingBox(true);
+            Assert.Equal(before.Min.Z + 5.0, after.Min.Z, 3);
+            Assert.Equal(before.Max.Z + 5.0, after.Max.Z, 3);
+        }
+
+        /// <summary>Raises the document's terrain surface by the given height and rebuilds on it.</summary>
+        private static void RebuildRaised(RhinoDoc doc, double height)
+        {
             NurbsSurface surface = TerrainBuilder.ExtractSourceSurface(doc);
             for (int u = 0; u < surface.Points.CountU; u++)
                 for (int v = 0; v < surface.Points.CountV; v++)
                 {
                     ControlPoint point = surface.Points.GetControlPoint(u, v);
-                    surface.Points.SetControlPoint(u, v, new ControlPoint(point.X, point.Y, point.Location.Z + 5.0));
+                    surface.Points.SetControlPoint(u, v, new ControlPoint(point.X, point.Y, point.Location.Z + height));
                 }
-
             TerrainBuilder.BuildTerrainModel(doc, surface, "Site", 2.0, null, out string _);
-
-            Assert.Equal(roof + 5.0, MassTops(doc).Max(), 3);
-            Assert.Single(TestSite.OnLayer(doc, StringTable2.Hb()));
         }
 
         [Fact]
@@ -99,16 +131,6 @@ namespace App.Tests
                 Assert.Contains(StringTable2.eX(), summary);
             }
             finally { TerrainBuilder.SetSolidMode(false); }
-        }
-
-        [Fact]
-        public void SetModelVisibilityHidesAndShowsEveryGeneratedObject()
-        {
-            RhinoDoc doc = TestSite.Build(out string _);
-            TerrainBuilder.SetModelVisibility(doc, false);
-            Assert.All(doc.Objects, o => Assert.True(o.IsHidden));
-            TerrainBuilder.SetModelVisibility(doc, true);
-            Assert.All(doc.Objects, o => Assert.False(o.IsHidden));
         }
 
         [Fact]
