@@ -256,9 +256,7 @@ internal static class GeoService
     if (body.TryGetValue(StringTable2.GetText047(), out object limit) && limit != null)
     {
       info.Limit = (int) ApiClient.ToDouble(limit);
-      // HasLimit depends on Remaining being positive, not on the limit value, so a present limit
-      // with no remaining budget reads as no limit.
-      info.HasLimit = info.Remaining > 0;
+      info.HasLimit = true;
     }
     return info;
   }

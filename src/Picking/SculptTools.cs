@@ -89,9 +89,10 @@ namespace App.Picking
                 {
                     dragger.SetCommandPrompt(StringTable2.GetText425());
                     dragger.AcceptNothing(true);
-                    // The constraint and the options are added again on every pass, inside the
-                    // loop.
+                    // The constraint is set again on every pass, and the options are cleared and
+                    // added again.
                     picker.PickPoint(dragger);
+                    dragger.ClearCommandOptions();
                     dragger.AddOptionDouble(StringTable2.GetText426(), ref dragger.radiusOption, StringTable2.GetText427());
                     dragger.AddOptionDouble(StringTable2.GetText428(), ref dragger.strengthOption, StringTable2.GetText068());
                     dragger.AddOptionDouble(StringTable2.GetText429(), ref dragger.falloffOption, StringTable2.GetText430());
@@ -172,6 +173,7 @@ namespace App.Picking
                     dragger.SetCommandPrompt(StringTable2.GetText436());
                     dragger.AcceptNothing(true);
                     target.PickPoint(dragger);
+                    dragger.ClearCommandOptions();
                     dragger.AddOptionDouble(StringTable2.GetText426(), ref dragger.radiusOption, StringTable2.GetText427());
                     dragger.AddOptionDouble(StringTable2.GetText428(), ref dragger.strengthOption, StringTable2.GetText068());
                     dragger.AddOptionDouble(StringTable2.GetText429(), ref dragger.falloffOption, StringTable2.GetText430());
@@ -484,9 +486,8 @@ namespace EditTargets
             int u = index / countV;
             int v = index % countV;
             ControlPoint point = surface.Points.GetControlPoint(u, v);
-            // Only Z is replaced. The X, Y position is kept, and the weight is reset by the new
-            // ControlPoint.
-            surface.Points.SetControlPoint(u, v, new ControlPoint(point.X, point.Y, z));
+            // Only Z is replaced. The X, Y position and the weight are kept.
+            surface.Points.SetControlPoint(u, v, new ControlPoint(point.X, point.Y, z, point.Weight));
         }
 
         /// <summary>

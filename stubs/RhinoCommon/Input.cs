@@ -63,6 +63,8 @@ namespace Rhino.Input.Custom
 
         public int AddOptionDouble(string englishName, ref OptionDouble numberValue, string prompt) { return ++optionCount; }
 
+        public void ClearCommandOptions() { optionCount = 0; }
+
         public Result CommandResult() { return result == GetResult.Cancel || result == GetResult.NoResult ? Result.Cancel : Result.Success; }
     }
 

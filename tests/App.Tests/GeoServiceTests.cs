@@ -92,6 +92,17 @@ namespace App.Tests
             Assert.Null(info.ErrorText);
             Assert.True(info.IsEnabled && info.HasQuota && info.Remaining > 0 && info.Remaining <= info.Quota);
             Assert.False(string.IsNullOrEmpty(info.PlanName));
+
+            // With no sites left, the plan's limit still reads as a limit.
+            Server spent = Server.Start(GeoServerFixture.FreePort());
+            WithAddress(spent.Address, () =>
+            {
+                Assert.True(SignIn());
+                while (GeoService.SubmitPointQuery(Site, 100, false, false, false, false, false).StatusCode == 200) { }
+                info = GeoService.GetAccountInfo();
+                Assert.True(info.Remaining == 0 && info.HasLimit && info.Limit == 2000);
+            });
+            spent.Stop();
         }
 
         [Fact]

@@ -66,8 +66,10 @@ public record struct Vector3d(double X, double Y, double Z) {
 
 public struct ControlPoint {
     public ControlPoint(double x, double y, double z) : this(new Point3d(x, y, z)) { }
-    public ControlPoint(Point3d location) { Location = location; }
+    public ControlPoint(double x, double y, double z, double weight) : this(new Point3d(x, y, z)) { Weight = weight; }
+    public ControlPoint(Point3d location) { Location = location; Weight = 1.0; }
     public Point3d Location { get; set; }
+    public double Weight { get; set; }
     public readonly double X => Location.X;
     public readonly double Y => Location.Y;
 }

@@ -126,7 +126,7 @@ public class NurbsSurface : Surface {
 
     public override bool Transform(Transform xform) {
         for (int i = 0; i < Points.CountU; i++)
-            for (int j = 0; j < Points.CountV; j++) Points.P[i, j] = new ControlPoint(xform * Points.P[i, j].Location);
+            for (int j = 0; j < Points.CountV; j++) Points.P[i, j].Location = xform * Points.P[i, j].Location;
         return true;
     }
 
