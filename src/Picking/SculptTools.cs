@@ -91,7 +91,7 @@ namespace App.Picking
                     dragger.AcceptNothing(true);
                     // The constraint is set again on every pass, and the options are cleared and
                     // added again.
-                    picker.PickPoint(dragger);
+                    picker.Constrain(dragger);
                     dragger.ClearCommandOptions();
                     dragger.AddOptionDouble(StringTable2.GetText426(), ref dragger.radiusOption, StringTable2.GetText427());
                     dragger.AddOptionDouble(StringTable2.GetText428(), ref dragger.strengthOption, StringTable2.GetText068());
@@ -119,7 +119,7 @@ namespace App.Picking
                 bool replaced;
                 try
                 {
-                    replaced = picker.ShouldSelect(doc, target);
+                    replaced = picker.ReplaceObject(doc, target);
                 }
                 finally
                 {
@@ -147,22 +147,22 @@ namespace App.Picking
             }
         }
 
-        public static string SculptSurface(RhinoDoc doc, NurbsSurface surface, string terrainName, double resolution, double radius, double strength, double falloff, Action<string> progress, out bool accepted, out string details)
+        public static string SculptSurface(RhinoDoc doc, NurbsSurface surface, string terrainName, double contourInterval, double radius, double strength, double falloff, Action<string> progress, out bool accepted, out string exportPath)
         {
             accepted = false;
-            details = null;
+            exportPath = null;
             if (surface == null)
             {
                 return StringTable2.GetText435();
             }
-            // The brush limits are applied to a copy scaled into metres. The edited copy is scaled
-            // back to model units before it is committed, so the same radius and strength mean the
-            // same size in any model unit system.
-            Transform toMeters = Rhino.Geometry.Transform.Scale(Rhino.Geometry.Point3d.Origin, RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem));
-            Transform toModel = Rhino.Geometry.Transform.Scale(Rhino.Geometry.Point3d.Origin, RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters));
+            // The surface is in metres. The working copy is scaled into model units, where it is
+            // drawn and picked and where the brush radius and strength apply. The edited copy is
+            // scaled back to metres for the rebuild.
+            Transform metersToModel = Transform.Scale(Point3d.Origin, RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem));
+            Transform modelToMeters = Transform.Scale(Point3d.Origin, RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Meters));
             // The caller's surface is never modified, because all edits happen on this duplicate.
             NurbsSurface working = (NurbsSurface)surface.Duplicate();
-            working.Transform(toMeters);
+            working.Transform(metersToModel);
             TerrainBuilder.SetModelVisibility(doc, false);
             try
             {
@@ -172,7 +172,7 @@ namespace App.Picking
                 {
                     dragger.SetCommandPrompt(StringTable2.GetText436());
                     dragger.AcceptNothing(true);
-                    target.PickPoint(dragger);
+                    target.Constrain(dragger);
                     dragger.ClearCommandOptions();
                     dragger.AddOptionDouble(StringTable2.GetText426(), ref dragger.radiusOption, StringTable2.GetText427());
                     dragger.AddOptionDouble(StringTable2.GetText428(), ref dragger.strengthOption, StringTable2.GetText068());
@@ -193,12 +193,12 @@ namespace App.Picking
                     return StringTable2.GetText431();
                 }
                 NurbsSurface edited = (NurbsSurface)working.Duplicate();
-                edited.Transform(toModel);
+                edited.Transform(modelToMeters);
                 uint undoRecord = doc.BeginUndoRecord(StringTable2.GetText437() + terrainName);
                 string message;
                 try
                 {
-                    message = TerrainBuilder.HasSourceData(doc) ? TerrainBuilder.BuildTerrainModel(doc, edited, terrainName, resolution, progress, out details) : StringTable2.GetText438();
+                    message = TerrainBuilder.HasSourceData(doc) ? TerrainBuilder.BuildTerrainModel(doc, edited, terrainName, contourInterval, progress, out exportPath) : StringTable2.GetText438();
                 }
                 finally
                 {
@@ -306,7 +306,7 @@ namespace App.Picking
                     // Smoothstep of t keeps the weight in [0,1], with zero slope at the rim and at
                     // the centre. This means the brush leaves no visible ridge at its edge.
                     double weight = t * t * (3.0 - 2.0 * t);
-                    picker.SetParameter(i, point.Z + amount * weight);
+                    picker.SetHeight(i, point.Z + amount * weight);
                 }
                 picker.Refresh();
             }
@@ -353,7 +353,7 @@ namespace App.Picking
                         // Each point moves at most halfway toward the weighted mean, scaled by its
                         // weight. Repeated strokes therefore converge smoothly instead of
                         // flattening in one step.
-                        picker.SetParameter(i, point.Z + (averageZ - point.Z) * weights[i] * 0.5);
+                        picker.SetHeight(i, point.Z + (averageZ - point.Z) * weights[i] * 0.5);
                     }
                 }
                 picker.Refresh();
@@ -377,7 +377,6 @@ namespace App.Picking
                 string label = (smoothing ? StringTable2.GetText783() : StringTable2.GetText782() + Strength.ToString(StringTable2.GetText556()));
                 Point2d screen = args.Display.Viewport.WorldToClient(args.CurrentPoint);
                 args.Display.Draw2dText(label, Color.FromArgb(24, 24, 27), new Point2d(screen.X + 16.0, screen.Y + 16.0), false, 13);
-                DisplayPipeline display = args.Display;
                 string status = StringTable2.GetText784()
                     + Radius.ToString(StringTable2.GetText348())
                     + StringTable2.GetText785()
@@ -385,7 +384,7 @@ namespace App.Picking
                     + StringTable2.GetText786()
                     + Falloff.ToString(StringTable2.GetText556())
                     + StringTable2.GetText787();
-                display.Draw2dText(status, Color.FromArgb(24, 24, 27), new Point2d(14.0, 34.0), false, 13);
+                args.Display.Draw2dText(status, Color.FromArgb(24, 24, 27), new Point2d(14.0, 34.0), false, 13);
             }
 
             private static Mesh CreateDisc(Point3d center, double radius)
@@ -396,7 +395,7 @@ namespace App.Picking
                 // 48 fan faces close the circle without wrapping the index.
                 for (int i = 0; i <= 48; i++)
                 {
-                    double angle = Math.PI * 2.0 * (double)i / 48.0;
+                    double angle = Math.PI * 2.0 * i / 48.0;
                     disc.Vertices.Add(new Point3d(center.X + Math.Cos(angle) * radius, center.Y + Math.Sin(angle) * radius, center.Z));
                 }
                 for (int i = 1; i <= 48; i++)
@@ -481,7 +480,7 @@ namespace EditTargets
             return surface.Points.GetControlPoint(index / countV, index % countV).Location;
         }
 
-        public void SetParameter(int index, double z)
+        public void SetHeight(int index, double z)
         {
             int u = index / countV;
             int v = index % countV;
@@ -503,12 +502,12 @@ namespace EditTargets
             display.DrawSurface(surface, color, 24);
         }
 
-        public void PickPoint(GetPoint getPoint)
+        public void Constrain(GetPoint getPoint)
         {
             getPoint.Constrain(surface, false);
         }
 
-        public bool ShouldSelect(RhinoDoc doc, RhinoObject obj)
+        public bool ReplaceObject(RhinoDoc doc, RhinoObject obj)
         {
             return doc.Objects.Replace(new ObjRef(obj), surface);
         }
@@ -530,7 +529,7 @@ namespace EditTargets
             return mesh.Vertices[index];
         }
 
-        public void SetParameter(int index, double z)
+        public void SetHeight(int index, double z)
         {
             Point3f vertex = mesh.Vertices[index];
             // The vertex is stored as a float, so Z loses precision beyond single-precision.
@@ -548,12 +547,12 @@ namespace EditTargets
             display.DrawMeshShaded(mesh, new DisplayMaterial(color));
         }
 
-        public void PickPoint(GetPoint getPoint)
+        public void Constrain(GetPoint getPoint)
         {
             getPoint.Constrain(mesh, false);
         }
 
-        public bool ShouldSelect(RhinoDoc doc, RhinoObject obj)
+        public bool ReplaceObject(RhinoDoc doc, RhinoObject obj)
         {
             return doc.Objects.Replace(new ObjRef(obj), mesh);
         }

@@ -6,7 +6,7 @@ using Rhino.Geometry;
 
 namespace App.Picking;
 /// <summary>
-/// Highlight states a picker can draw: not highlighted, under the cursor, or selected.
+/// Colour preview modes of VertexColorConduit: off, by height (Hover) or by slope (Selected).
 /// </summary>
 internal enum HighlightMode
 {
@@ -15,16 +15,16 @@ internal enum HighlightMode
     Selected
 }
 /// <summary>
-/// Common contract for interactive point-picking tools; index arguments presumably range over zero
-/// to Count minus one.
+/// The editable points of a sculpt target (a mesh's vertices or a surface's control points),
+/// indexed from zero to Count minus one.
 /// </summary>
 internal interface IPointPicker
 {
     int Count { get; }
     Point3d PointAt(int index);
-    void SetParameter(int index, double value);
+    void SetHeight(int index, double value);
     void Refresh();
     void DrawHighlight(DisplayPipeline pipeline, Color color);
-    void PickPoint(Rhino.Input.Custom.GetPoint getPoint);
-    bool ShouldSelect(RhinoDoc doc, RhinoObject rhinoObject);
+    void Constrain(Rhino.Input.Custom.GetPoint getPoint);
+    bool ReplaceObject(RhinoDoc doc, RhinoObject rhinoObject);
 }
