@@ -24,7 +24,7 @@ internal static class ApiClient
   public static string LoadToken()
   {
     string token = File.Exists(TokenPath) ? File.ReadAllText(TokenPath).Trim() : "";
-    return token.Length > 0 ? token : (string) null;
+    return token.Length > 0 ? token : null;
   }
 
   public static void SaveToken(string token)
@@ -39,24 +39,24 @@ internal static class ApiClient
       File.Delete(TokenPath);
   }
 
-  public static ApiClient.ApiResponse SendGet(string path, string token, int timeoutMs)
+  public static ApiResponse SendGet(string path, string token, int timeoutMs)
   {
-    return ApiClient.ToResponse(ApiClient.Send(path, (object) null, token, timeoutMs, default (CancellationToken)));
+    return ToResponse(Send(path, null, token, timeoutMs, default));
   }
 
-  public static ApiClient.ApiResponse SendRequest(string path, object body, string token, int timeoutMs, CancellationToken cancellationToken)
+  public static ApiResponse SendRequest(string path, object body, string token, int timeoutMs, CancellationToken cancellationToken)
   {
-    return ApiClient.ToResponse(ApiClient.Send(path, body, token, timeoutMs, cancellationToken));
+    return ToResponse(Send(path, body, token, timeoutMs, cancellationToken));
   }
 
-  public static ApiClient.DownloadResponse SendBinaryRequest(string path, object body, string token, int timeoutMs, CancellationToken cancellationToken)
+  public static DownloadResponse SendBinaryRequest(string path, object body, string token, int timeoutMs, CancellationToken cancellationToken)
   {
-    (int status, byte[] content, string disposition) = ApiClient.Send(path, body, token, timeoutMs, cancellationToken);
-    ApiClient.DownloadResponse download = new ApiClient.DownloadResponse() { StatusCode = status, Content = content };
+    (int status, byte[] content, string disposition) = Send(path, body, token, timeoutMs, cancellationToken);
+    DownloadResponse download = new DownloadResponse() { StatusCode = status, Content = content };
     if (status / 100 == 2)
-      download.FileName = disposition == null ? (string) null : new ContentDisposition(disposition).FileName;
+      download.FileName = disposition == null ? null : new ContentDisposition(disposition).FileName;
     else
-      download.Error = ApiClient.ToResponse((status, content, disposition)).ErrorMessage();
+      download.Error = ToResponse((status, content, disposition)).ErrorMessage();
     return download;
   }
 
@@ -106,13 +106,13 @@ internal static class ApiClient
     }
   }
 
-  private static ApiClient.ApiResponse ToResponse((int Status, byte[] Content, string Disposition) answer)
+  private static ApiResponse ToResponse((int Status, byte[] Content, string Disposition) answer)
   {
-    ApiClient.ApiResponse response = new ApiClient.ApiResponse() { StatusCode = answer.Status };
+    ApiResponse response = new ApiResponse() { StatusCode = answer.Status };
     try
     {
       using (JsonDocument document = JsonDocument.Parse(answer.Content))
-        response.Body = ApiClient.ToPlain(document.RootElement) as Dictionary<string, object>;
+        response.Body = ToPlain(document.RootElement) as Dictionary<string, object>;
     }
     catch (JsonException)
     {
@@ -126,9 +126,9 @@ internal static class ApiClient
     switch (element.ValueKind)
     {
       case JsonValueKind.Object:
-        return element.EnumerateObject().ToDictionary(p => p.Name, p => ApiClient.ToPlain(p.Value));
+        return element.EnumerateObject().ToDictionary(p => p.Name, p => ToPlain(p.Value));
       case JsonValueKind.Array:
-        return element.EnumerateArray().Select(ApiClient.ToPlain).ToArray();
+        return element.EnumerateArray().Select(ToPlain).ToArray();
       case JsonValueKind.Number:
         return element.GetDouble();
       case JsonValueKind.String:
@@ -146,7 +146,7 @@ internal static class ApiClient
 
   public static object[] ToObjectArray(object value) => value as object[] ?? new object[0];
 
-  public static double ToDouble(object value) => Convert.ToDouble(value, (IFormatProvider) CultureInfo.InvariantCulture);
+  public static double ToDouble(object value) => Convert.ToDouble(value, CultureInfo.InvariantCulture);
 
   public sealed class ApiResponse
   {

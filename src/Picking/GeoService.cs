@@ -19,14 +19,14 @@ internal static class GeoService
   {
     string token = ApiClient.LoadToken();
     if (token == null)
-      return (string) null;
+      return null;
     ApiClient.ApiResponse response = ApiClient.SendGet(StringTable2.GetText003(), token, 15000);
     // A 401 means the stored token is no longer accepted, so it is deleted and the caller has to
     // sign in again.
     if (response.StatusCode == 401)
     {
       ApiClient.DeleteToken();
-      return (string) null;
+      return null;
     }
     if (response.StatusCode != 200 || response.Body == null)
       throw new InvalidOperationException(response.ErrorMessage());
@@ -35,12 +35,12 @@ internal static class GeoService
     return ApiClient.ToDictionary(response.Body[StringTable2.GetText004()])[StringTable2.GetText005()]?.ToString() ?? StringTable2.GetText006();
   }
 
-  public static GeoService.AuthSession StartSession()
+  public static AuthSession StartSession()
   {
-    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText007(), (object) new { }, (string) null, 30000, default (CancellationToken));
+    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText007(), new { }, null, 30000, default);
     if (response.StatusCode != 200 || response.Body == null)
       throw new InvalidOperationException(response.ErrorMessage());
-    GeoService.AuthSession session = new GeoService.AuthSession();
+    AuthSession session = new AuthSession();
     session.Token = response.Body[StringTable2.GetText008()].ToString();
     session.VerificationUri = response.Body[StringTable2.GetText009()].ToString();
     session.UserCode = response.Body[StringTable2.GetText010()].ToString();
@@ -54,21 +54,21 @@ internal static class GeoService
   }
 
   /// <summary>Polls the device authorization request until approval.</summary>
-  public static bool WaitForSession(GeoService.AuthSession session, CancellationToken cancellationToken)
+  public static bool WaitForSession(AuthSession session, CancellationToken cancellationToken)
   {
     while (DateTime.UtcNow < session.ExpiresAt)
     {
       // Waiting on the cancellation handle sleeps for one interval and wakes early on cancel, and
       // a cancel returns false.
-      if (cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds((double) session.IntervalSeconds)))
+      if (cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(session.IntervalSeconds)))
         return false;
       ApiClient.ApiResponse response;
       try
       {
-        response = ApiClient.SendRequest(StringTable2.GetText013(), (object) new Dictionary<string, object>()
+        response = ApiClient.SendRequest(StringTable2.GetText013(), new Dictionary<string, object>()
         {
-          [StringTable2.GetText008()] = (object) session.Token
-        }, (string) null, 15000, default (CancellationToken));
+          [StringTable2.GetText008()] = session.Token
+        }, null, 15000, default);
       }
       catch
       {
@@ -101,7 +101,7 @@ internal static class GeoService
     {
       try
       {
-        ApiClient.SendRequest(StringTable2.GetText015(), (object) new { }, token, 10000, default (CancellationToken));
+        ApiClient.SendRequest(StringTable2.GetText015(), new { }, token, 10000, default);
       }
       catch
       {
@@ -110,18 +110,18 @@ internal static class GeoService
     ApiClient.DeleteToken();
   }
 
-  public static List<GeoService.LatLonPoint> SearchLocations(string query)
+  public static List<LatLonPoint> SearchLocations(string query)
   {
-    string[] strArray = query.Split(',');
+    string[] parts = query.Split(',');
     double latitude;
     double longitude;
     // Text of the form "lat,lon" within ±90/±180 is treated as coordinates and never reaches the
     // search service. Parsing uses the invariant culture, so the decimal point must be '.'.
-    if (strArray.Length == 2 && double.TryParse(strArray[0].Trim(), NumberStyles.Float, (IFormatProvider) CultureInfo.InvariantCulture, out latitude) && double.TryParse(strArray[1].Trim(), NumberStyles.Float, (IFormatProvider) CultureInfo.InvariantCulture, out longitude) && Math.Abs(latitude) <= 90.0 && Math.Abs(longitude) <= 180.0)
+    if (parts.Length == 2 && double.TryParse(parts[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out latitude) && double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out longitude) && Math.Abs(latitude) <= 90.0 && Math.Abs(longitude) <= 180.0)
     {
-      return new List<GeoService.LatLonPoint>()
+      return new List<LatLonPoint>()
       {
-        new GeoService.LatLonPoint()
+        new LatLonPoint()
         {
           Name = $"{latitude.ToString(StringTable2.GetText016())}{StringTable2.GetText017()}{longitude.ToString(StringTable2.GetText016())}",
           Latitude = latitude,
@@ -130,25 +130,25 @@ internal static class GeoService
       };
     }
     // The query is escaped because it is appended directly to the URL.
-    ApiClient.ApiResponse response = ApiClient.SendGet($"{StringTable2.GetText018()}{Uri.EscapeDataString(query)}", (string) null, 30000);
+    ApiClient.ApiResponse response = ApiClient.SendGet($"{StringTable2.GetText018()}{Uri.EscapeDataString(query)}", null, 30000);
     if (response.StatusCode != 200 || response.Body == null)
       throw new InvalidOperationException(response.ErrorMessage());
-    List<GeoService.LatLonPoint> locations = new List<GeoService.LatLonPoint>();
+    List<LatLonPoint> locations = new List<LatLonPoint>();
     if (response.Body.TryGetValue(StringTable2.GetText019(), out object results))
     {
       foreach (object item in ApiClient.ToObjectArray(results))
       {
-        Dictionary<string, object> dictionary = ApiClient.ToDictionary(item);
-        GeoService.LatLonPoint location = new GeoService.LatLonPoint();
+        Dictionary<string, object> result = ApiClient.ToDictionary(item);
+        LatLonPoint location = new LatLonPoint();
         object name;
         // A result without a name is labelled with the original query text.
-        location.Name = dictionary.TryGetValue(StringTable2.GetText020(), out name) && name != null ? name.ToString() : query;
+        location.Name = result.TryGetValue(StringTable2.GetText020(), out name) && name != null ? name.ToString() : query;
         object description;
-        location.Description = dictionary.TryGetValue(StringTable2.GetText021(), out description) && description != null ? description.ToString() : StringTable2.GetText006();
+        location.Description = result.TryGetValue(StringTable2.GetText021(), out description) && description != null ? description.ToString() : StringTable2.GetText006();
         // Latitude and longitude are required, and a result missing either throws from the
         // dictionary indexer.
-        location.Latitude = ApiClient.ToDouble(dictionary[StringTable2.GetText022()]);
-        location.Longitude = ApiClient.ToDouble(dictionary[StringTable2.GetText023()]);
+        location.Latitude = ApiClient.ToDouble(result[StringTable2.GetText022()]);
+        location.Longitude = ApiClient.ToDouble(result[StringTable2.GetText023()]);
         locations.Add(location);
       }
     }
@@ -156,33 +156,33 @@ internal static class GeoService
   }
 
   public static ApiClient.ApiResponse SubmitPointQuery(
-    GeoService.LatLonPoint point,
+    LatLonPoint point,
     int resolution,
-    bool option1,
-    bool option2,
-    bool option3,
-    bool option4,
-    bool option5,
-    CancellationToken cancellationToken = default (CancellationToken))
+    bool includeBuildings,
+    bool includeRoadMarkings,
+    bool includeTexture,
+    bool includeParcels,
+    bool includeZones,
+    CancellationToken cancellationToken = default)
   {
     string token = ApiClient.LoadToken();
     if (token == null)
       return new ApiClient.ApiResponse() { StatusCode = 401 };
-    Dictionary<string, object> dictionary = new Dictionary<string, object>()
+    Dictionary<string, object> request = new Dictionary<string, object>()
     {
-      [StringTable2.GetText022()] = (object) point.Latitude,
-      [StringTable2.GetText023()] = (object) point.Longitude,
-      [StringTable2.GetText024()] = (object) resolution,
-      [StringTable2.GetText025()] = (object) (resolution > 1000 ? 6 : 4),
-      [StringTable2.GetText026()] = (object) option2,
-      [StringTable2.GetText027()] = (object) option1,
-      [StringTable2.GetText028()] = (object) option3,
-      [StringTable2.GetText029()] = (object) option4,
-      [StringTable2.GetText030()] = (object) option5,
-      [StringTable2.GetText031()] = (object) point.Name
+      [StringTable2.GetText022()] = point.Latitude,
+      [StringTable2.GetText023()] = point.Longitude,
+      [StringTable2.GetText024()] = resolution,
+      [StringTable2.GetText025()] = resolution > 1000 ? 6 : 4,
+      [StringTable2.GetText026()] = includeRoadMarkings,
+      [StringTable2.GetText027()] = includeBuildings,
+      [StringTable2.GetText028()] = includeTexture,
+      [StringTable2.GetText029()] = includeParcels,
+      [StringTable2.GetText030()] = includeZones,
+      [StringTable2.GetText031()] = point.Name
     };
     // The long timeout of 10 minutes allows for slow server-side processing.
-    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText032(), (object) dictionary, token, 600000, cancellationToken);
+    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText032(), request, token, 600000, cancellationToken);
     if (response.StatusCode == 401)
       ApiClient.DeleteToken();
     return response;
@@ -192,61 +192,61 @@ internal static class GeoService
   {
     string token = ApiClient.LoadToken();
     if (token == null)
-      return (string) null;
-    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText033(), (object) new { Value = name }, token, 10000, default (CancellationToken));
+      return null;
+    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText033(), new { Value = name }, token, 10000, default);
     if (response.StatusCode == 401)
       ApiClient.DeleteToken();
     // Any failure, including a missing or null id, returns null instead of throwing.
-    return response.StatusCode != 200 || response.Body == null || !response.Body.TryGetValue(StringTable2.GetText034(), out object placeId) || placeId == null ? (string) null : placeId.ToString();
+    return response.StatusCode != 200 || response.Body == null || !response.Body.TryGetValue(StringTable2.GetText034(), out object placeId) || placeId == null ? null : placeId.ToString();
   }
 
   /// <summary>
   /// Returns null with error set on failure. error is left null only on success.
   /// </summary>
-  public static string QueryPointValue(GeoService.LatLonPoint point, int resolution, out string error)
+  public static string QueryPointValue(LatLonPoint point, int resolution, out string error)
   {
-    error = (string) null;
+    error = null;
     string token = ApiClient.LoadToken();
     if (token == null)
     {
       error = StringTable2.GetText035();
-      return (string) null;
+      return null;
     }
-    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText036(), (object) new { First = point.Latitude, Second = point.Longitude, Third = resolution }, token, 30000, default (CancellationToken));
+    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText036(), new { First = point.Latitude, Second = point.Longitude, Third = resolution }, token, 30000, default);
     if (response.StatusCode == 401)
       ApiClient.DeleteToken();
     if (response.StatusCode != 200 || response.Body == null)
     {
       error = response.ErrorMessage();
-      return (string) null;
+      return null;
     }
     if (response.Body.TryGetValue(StringTable2.GetText037(), out object value) && value != null)
       return value.ToString();
     error = StringTable2.GetText038();
-    return (string) null;
+    return null;
   }
 
-  public static GeoService.AccountInfo GetAccountInfo()
+  public static AccountInfo GetAccountInfo()
   {
     string token = ApiClient.LoadToken();
     if (token == null)
-      return new GeoService.AccountInfo() { ErrorText = StringTable2.GetText035() };
-    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText039(), (object) new { }, token, 15000, default (CancellationToken));
+      return new AccountInfo() { ErrorText = StringTable2.GetText035() };
+    ApiClient.ApiResponse response = ApiClient.SendRequest(StringTable2.GetText039(), new { }, token, 15000, default);
     if (response.StatusCode == 401)
     {
       ApiClient.DeleteToken();
-      return new GeoService.AccountInfo() { ErrorText = StringTable2.GetText040() };
+      return new AccountInfo() { ErrorText = StringTable2.GetText040() };
     }
     if (response.StatusCode != 200 || response.Body == null)
-      return new GeoService.AccountInfo() { ErrorText = response.ErrorMessage() };
+      return new AccountInfo() { ErrorText = response.ErrorMessage() };
     Dictionary<string, object> body = response.Body;
-    GeoService.AccountInfo info = new GeoService.AccountInfo();
-    info.IsEnabled = GeoService.ReadBool(body, StringTable2.GetText041());
-    info.Minimum = GeoService.ReadInt(body, StringTable2.GetText042());
-    info.Maximum = GeoService.ReadInt(body, StringTable2.GetText043());
+    AccountInfo info = new AccountInfo();
+    info.IsEnabled = ReadBool(body, StringTable2.GetText041());
+    info.Minimum = ReadInt(body, StringTable2.GetText042());
+    info.Maximum = ReadInt(body, StringTable2.GetText043());
     object plan;
     info.PlanName = body.TryGetValue(StringTable2.GetText044(), out plan) && plan != null ? plan.ToString() : StringTable2.GetText006();
-    info.Remaining = GeoService.ReadInt(body, StringTable2.GetText045());
+    info.Remaining = ReadInt(body, StringTable2.GetText045());
     if (body.TryGetValue(StringTable2.GetText046(), out object quota) && quota != null)
     {
       // Numeric fields are read as doubles and truncated to int, so 12.9 becomes 12.
@@ -261,40 +261,40 @@ internal static class GeoService
     return info;
   }
 
-  public static GeoService.DownloadResult DownloadArchive(
-    GeoService.LatLonPoint point,
+  public static DownloadResult DownloadArchive(
+    LatLonPoint point,
     int resolution,
-    bool option1,
-    bool option2,
-    bool option3,
+    bool includeBuildings,
+    bool includeRoadMarkings,
+    bool includeTexture,
     string variant,
-    bool option4,
-    bool option5,
-    CancellationToken cancellationToken = default (CancellationToken))
+    bool includeParcels,
+    bool includeZones,
+    CancellationToken cancellationToken = default)
   {
     string token = ApiClient.LoadToken();
     if (token == null)
-      return new GeoService.DownloadResult() { StatusCode = 401 };
-    Dictionary<string, object> dictionary = new Dictionary<string, object>()
+      return new DownloadResult() { StatusCode = 401 };
+    Dictionary<string, object> request = new Dictionary<string, object>()
     {
-      [StringTable2.GetText022()] = (object) point.Latitude,
-      [StringTable2.GetText023()] = (object) point.Longitude,
-      [StringTable2.GetText024()] = (object) resolution,
-      [StringTable2.GetText048()] = (object) variant,
-      [StringTable2.GetText025()] = (object) (resolution > 1000 ? 6 : 4),
-      [StringTable2.GetText026()] = (object) option2,
-      [StringTable2.GetText027()] = (object) option1,
-      [StringTable2.GetText028()] = (object) option3,
-      [StringTable2.GetText029()] = (object) option4,
-      [StringTable2.GetText030()] = (object) option5,
-      [StringTable2.GetText031()] = (object) point.Name
+      [StringTable2.GetText022()] = point.Latitude,
+      [StringTable2.GetText023()] = point.Longitude,
+      [StringTable2.GetText024()] = resolution,
+      [StringTable2.GetText048()] = variant,
+      [StringTable2.GetText025()] = resolution > 1000 ? 6 : 4,
+      [StringTable2.GetText026()] = includeRoadMarkings,
+      [StringTable2.GetText027()] = includeBuildings,
+      [StringTable2.GetText028()] = includeTexture,
+      [StringTable2.GetText029()] = includeParcels,
+      [StringTable2.GetText030()] = includeZones,
+      [StringTable2.GetText031()] = point.Name
     };
     // The 15-minute timeout covers archive generation and transfer.
-    ApiClient.DownloadResponse download = ApiClient.SendBinaryRequest(StringTable2.GetText049(), (object) dictionary, token, 900000, cancellationToken);
+    ApiClient.DownloadResponse download = ApiClient.SendBinaryRequest(StringTable2.GetText049(), request, token, 900000, cancellationToken);
     if (download.StatusCode == 401)
       ApiClient.DeleteToken();
     if (download.StatusCode != 200 || download.Content == null)
-      return new GeoService.DownloadResult() { StatusCode = download.StatusCode, ErrorMessage = download.Error };
+      return new DownloadResult() { StatusCode = download.StatusCode, ErrorMessage = download.Error };
     string documentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
     string appFolder = Path.Combine(documentsFolder, StringTable2.GetText050());
     string downloadsFolder = Path.Combine(appFolder, StringTable2.GetText051());
@@ -304,7 +304,7 @@ internal static class GeoService
     Directory.CreateDirectory(targetFolder);
     // The server-supplied file name is sanitized before it is combined into the path, and a
     // default name is used when none is given.
-    string archivePath = Path.Combine(targetFolder, GeoService.SanitizeFileName(download.FileName ?? StringTable2.GetText053()));
+    string archivePath = Path.Combine(targetFolder, SanitizeFileName(download.FileName ?? StringTable2.GetText053()));
     File.WriteAllBytes(archivePath, download.Content);
     // ExtractToDirectory throws if an entry already exists in the target folder.
     ZipFile.ExtractToDirectory(archivePath, targetFolder);
@@ -313,13 +313,13 @@ internal static class GeoService
     for (int index = 0; index < files.Length; ++index)
     {
       string filePath = files[index];
-      GeoService.DownloadResult result = new GeoService.DownloadResult();
+      DownloadResult result = new DownloadResult();
       result.StatusCode = 200;
       result.FilePath = filePath;
       return result;
     }
     // An archive with no matching file is reported as status 400.
-    return new GeoService.DownloadResult() { StatusCode = 400, ErrorMessage = StringTable2.GetText055() };
+    return new DownloadResult() { StatusCode = 400, ErrorMessage = StringTable2.GetText055() };
   }
 
   /// <summary>Make a download safe as a Windows filename.</summary>
