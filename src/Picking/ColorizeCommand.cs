@@ -25,7 +25,7 @@ public class ColorizeCommand : Command
     }
     catch (Exception ex)
     {
-      MapPlugIn.WriteLog(StringTable2.GetText057() + (object) ex);
+      MapPlugIn.WriteLog(StringTable2.GetText057() + ex);
       RhinoApp.WriteLine(StringTable2.GetText058() + ex.Message);
       return Result.Failure;
     }

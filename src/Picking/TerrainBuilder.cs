@@ -1217,7 +1217,7 @@ public static class TerrainBuilder {
     }
 
     private static bool IsUnsetCoordinate(double value) {
-        return double.IsNaN(value) || value == -1.23432101234321e+308 || value <= -1e+300;
+        return double.IsNaN(value) || value == RhinoMath.UnsetValue || value <= -1e+300;
     }
 
     private static string BuildNotes(string name, string timestamp, Version version, bool hasLocation, double latitude, double longitude, double size, bool hasTexture, bool hasBuildings, bool hasParcels, bool hasZones) {

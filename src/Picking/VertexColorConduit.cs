@@ -14,8 +14,8 @@ internal sealed class VertexColorConduit : DisplayConduit
 {
   private static readonly (double, Color)[] Palette = new (double, Color)[3]
   {
-    (0.0, Color.FromArgb(92 /*0x5C*/, 148, 79)),
-    (0.5, Color.FromArgb(224 /*0xE0*/, 196, 66)),
+    (0.0, Color.FromArgb(92, 148, 79)),
+    (0.5, Color.FromArgb(224, 196, 66)),
     (1.0, Color.FromArgb(196, 62, 54))
   };
   private Mesh mesh;
@@ -36,7 +36,7 @@ internal sealed class VertexColorConduit : DisplayConduit
 
   public void LoadMesh(RhinoDoc doc)
   {
-    this.mesh = doc == null ? (Mesh) null : TerrainBuilder.CreateSourceMesh(doc);
+    this.mesh = doc == null ? null : TerrainBuilder.CreateSourceMesh(doc);
     // With no source mesh, colouring is switched off instead of leaving stale colours.
     if (this.mesh == null)
       this.ColorMode = HighlightMode.Off;
@@ -62,7 +62,7 @@ internal sealed class VertexColorConduit : DisplayConduit
       double range = Math.Max(boundingBox.Max.Z - minZ, 1E-06);
       for (int index = 0; index < count; ++index)
       {
-        double z = (double) this.mesh.Vertices[index].Z;
+        double z = this.mesh.Vertices[index].Z;
         colors[index] = TerrainBuilder.ColorForElevation((z - minZ) / range);
       }
     }
@@ -74,15 +74,15 @@ internal sealed class VertexColorConduit : DisplayConduit
         // This is the angle between the vertex normal and +Z in degrees. A slope of 30° gives
         // 30/60 = 0.5, the middle palette colour. Slopes of 60° and steeper give values of 1 or
         // more.
-        double slope = Vector3d.VectorAngle(new Vector3d((double) normal.X, (double) normal.Y, (double) normal.Z), Vector3d.ZAxis) * 57.295779513082323;
+        double slope = RhinoMath.ToDegrees(Vector3d.VectorAngle(new Vector3d(normal.X, normal.Y, normal.Z), Vector3d.ZAxis));
         // This relies on the mesh having one normal per vertex.
-        colors[index] = VertexColorConduit.ColorForValue(slope / MaxSlopeDegrees);
+        colors[index] = ColorForValue(slope / MaxSlopeDegrees);
       }
     }
     this.mesh.VertexColors.SetColors(colors);
   }
 
-  public static Color ColorForValue(double value) => TerrainBuilder.InterpolateColor(value, VertexColorConduit.Palette);
+  public static Color ColorForValue(double value) => TerrainBuilder.InterpolateColor(value, Palette);
 
   protected override void PostDrawObjects(DrawEventArgs e)
   {

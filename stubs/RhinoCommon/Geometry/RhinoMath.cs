@@ -14,6 +14,8 @@ public static class RhinoMath {
 
     public static double ToRadians(double degrees) { return degrees * Math.PI / 180.0; }
 
+    public static double ToDegrees(double radians) { return radians * 180.0 / Math.PI; }
+
     /// <summary>
     /// Factor that turns a length in <paramref name="from"/> units into <paramref name="to"/>
     /// units, e.g. 1000 from metres to millimetres. None counts as metres.
