@@ -63,8 +63,8 @@ public static class TerrainBuilder {
     /// edited surface.
     /// </summary>
     private static Dictionary<string, object> sourceData;
-    private static bool building;
-    private static int progressCount;
+    private static bool textured;
+    private static int removedCount;
     private static int contourLabelCount;
     private static double elevationOffset;
     /// <summary>
@@ -171,13 +171,13 @@ public static class TerrainBuilder {
         return deleted;
     }
 
-    public static bool IsBuilding() { return building; }
+    public static bool IsTextured() { return textured; }
 
-    private static void SetBuilding(bool value) { building = value; }
+    private static void SetTextured(bool value) { textured = value; }
 
-    public static int ProgressCount() { return progressCount; }
+    public static int RemovedCount() { return removedCount; }
 
-    private static void SetProgressCount(int value) { progressCount = value; }
+    private static void SetRemovedCount(int value) { removedCount = value; }
 
     /// <summary>
     /// Entry point for fresh data. The surface comes from the same key that Build later reads again
@@ -201,8 +201,8 @@ public static class TerrainBuilder {
         exportPath = null;
         // Shared static state is reset first, so values left by a failed earlier build cannot leak
         // into this one.
-        SetBuilding(false);
-        SetProgressCount(0);
+        SetTextured(false);
+        SetRemovedCount(0);
         meshFallbackLayers.Clear();
         sourceData = data;
         // Sets elevationOffset and elevationScale, which the contour labels and the metadata both
@@ -211,8 +211,8 @@ public static class TerrainBuilder {
         Stopwatch stopwatch = Stopwatch.StartNew();
         Step(StringTable2.Er());
         string fileName = MakeFileName(name);
-        // The removed count is kept in progressCount and reported in the summary.
-        if (clearExisting) SetProgressCount(RemoveGeneratedObjects(doc));
+        // The removed count is kept in removedCount and reported in the summary.
+        if (clearExisting) SetRemovedCount(RemoveGeneratedObjects(doc));
         int materialIndex = AddTextureMaterial(doc, data, fileName, out Interval domainU, out Interval domainV);
         // The surface domain is set to the texture bounds only when a material was created. The
         // texture mapping then lines up with the surface parameters.
@@ -252,7 +252,7 @@ public static class TerrainBuilder {
         double unitScale = RhinoMath.UnitScale(UnitSystem.Meters, doc.ModelUnitSystem);
         Transform scale = Transform.Scale(Point3d.Origin, unitScale);
         Rhino.Render.TextureMapping mapping = materialIndex >= 0 && domainU.IsValid && domainV.IsValid ? CreateTextureMapping(doc, domainU, domainV) : null;
-        SetBuilding(mapping != null);
+        SetTextured(mapping != null);
         int groupIndex = doc.Groups.Add(StringTable2.EZ() + name);
         Dictionary<string, int> areaCounts = new Dictionary<string, int>();
         // Every area layer gets the texture material, so faces added through AddAreaBrep render
@@ -403,7 +403,7 @@ public static class TerrainBuilder {
         if (solidCount > 0) extras.Add(solidCount > 1 ? StringTable2.eX() : StringTable2.ew());
         if (extras.Count > 0) lines.Add(string.Join(StringTable2.GetText363(), extras));
         if (hiddenLayers.Count > 0) lines.Add(StringTable2.ex() + string.Join(StringTable2.eY(), hiddenLayers) + StringTable2.ey());
-        if (ProgressCount() > 0) lines.Add($"{StringTable2.eZ()}{ProgressCount().ToString(StringTable2.eC())}{StringTable2.ez()}");
+        if (RemovedCount() > 0) lines.Add($"{StringTable2.eZ()}{RemovedCount().ToString(StringTable2.eC())}{StringTable2.ez()}");
         string result = name + StringTable2.FA() + string.Join(StringTable2.GetText362(), lines);
         string correction = DescribeCorrection(data);
         if (correction.Length > 0) result += StringTable2.GetText362() + correction;
@@ -487,7 +487,7 @@ public static class TerrainBuilder {
                         continue;
                     }
                     Curve[] difference = null;
-                    try { difference = Curve.CreateBooleanDifference(outline, overlapping, 0.01); } catch { difference = null; }
+                    try { difference = Curve.CreateBooleanDifference(outline, overlapping, Tolerance); } catch { difference = null; }
                     List<Curve> remaining = difference != null ? difference.Where(c => c != null && c.IsClosed && GetArea(c) >= MinAreaSize).ToList() : null;
                     // Falls back to the whole outline when the boolean removed more than the
                     // neighbours could cover. Example: an outline of 500, neighbours of 100 and 10
@@ -513,7 +513,7 @@ public static class TerrainBuilder {
     private static List<Brep> JoinFaces(List<Brep> faces, string areaName) {
         if (faces.Count < 2) return faces;
         Brep[] joined = null;
-        try { joined = Brep.JoinBreps(faces, 0.01); } catch { joined = null; }
+        try { joined = Brep.JoinBreps(faces, Tolerance); } catch { joined = null; }
         if (joined == null || joined.Length == 0) return faces;
         Log($"{StringTable2.FL()}{areaName}{StringTable2.FJ()}{faces.Count}{StringTable2.Fl()}{joined.Length}");
         return joined.ToList();
@@ -1363,7 +1363,7 @@ public static class TerrainBuilder {
         Brep copy = brep.DuplicateBrep();
         bool valid = copy.IsValidWithLog(out string validationLog);
         double originalArea = AreaMassProperties.Compute(brep)?.Area ?? 0;
-        bool repaired = !valid && copy.Repair(0.01);
+        bool repaired = !valid && copy.Repair(Tolerance);
         if (!valid) Log($"{StringTable2.Gh()}{area.Name}{StringTable2.FJ()}{label}{StringTable2.GJ()}{(validationLog ?? StringTable2.GetText006()).Replace('\n', '|')}{StringTable2.Gj()}{originalArea.ToString(StringTable2.GetText353())}{StringTable2.GK()}{(AreaMassProperties.Compute(copy)?.Area ?? 0).ToString(StringTable2.GetText353())}");
         id = AddToLayer(doc, copy, area.Layer, area.Color, groupIndex);
         if (id != Guid.Empty) {
@@ -1956,7 +1956,7 @@ public static class TerrainBuilder {
         if (!(top - bottom > 0.1) || outline.Count < 3) return null;
         Polyline polyline = new Polyline(outline.Select(p => new Point3d(p.X, p.Y, bottom)));
         polyline.Add(polyline[0]);
-        Brep prism = Surface.CreateExtrusion(new PolylineCurve(polyline), new Vector3d(0, 0, top - bottom))?.ToBrep()?.CapPlanarHoles(0.01);
+        Brep prism = Surface.CreateExtrusion(new PolylineCurve(polyline), new Vector3d(0, 0, top - bottom))?.ToBrep()?.CapPlanarHoles(Tolerance);
         if (prism == null || !prism.IsValid || !prism.IsSolid) return null;
         // Solids are flipped to face outward, so normals point out.
         if (prism.SolidOrientation == BrepSolidOrientation.Inward) prism.Flip();
