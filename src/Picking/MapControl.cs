@@ -98,8 +98,8 @@ namespace App.Picking
             SetOverlayVisible(true);
             // The sample square should cover about 55% of the shorter side. With a 400 px side,
             // 220 px span 500 m, about 2.27 m per pixel.
-            double metersPerPixel = Math.Max(1, Math.Min(Width, Height)) * 0.55;
-            double metersPerScreenPixel = _scaleMeters / metersPerPixel;
+            double samplePixels = Math.Max(1, Math.Min(Width, Height)) * 0.55;
+            double metersPerScreenPixel = _scaleMeters / samplePixels;
             // Picks the deepest zoom whose ground resolution (156543.03392 * cos(lat) m/px at zoom
             // 0) is still at least the wanted m/px. Flooring keeps the square within 55% of the
             // view.
@@ -365,11 +365,11 @@ namespace App.Picking
             }
 
             g.AntiAlias = true;
-            if (IsOverlayVisible()) DrawSeoulSample(g);
+            if (IsOverlayVisible()) DrawSampleArea(g);
             DrawAttribution(g);
         }
 
-        private void DrawSeoulSample(Graphics g)
+        private void DrawSampleArea(Graphics g)
         {
             double radius = _scaleMeters / 2.0;
             double latDelta = radius / 111320.0;
